@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class CancelButton : MonoBehaviour
+{
+    public void BackToMenu()
+    {
+        SceneManager.LoadScene("MenuPanel");
+    }
+}
