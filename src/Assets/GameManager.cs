@@ -1266,8 +1266,6 @@ IEnumerator ShowQAPanelAfterDelay(float delay)
 
             // Apply the capped bonus multiplier and use Floor for rounding
             calculatedDamage = Mathf.FloorToInt(calculatedDamage * statBonus);
-
-            isManoboMightActive = false;
         }
 
         return calculatedDamage;
@@ -2358,6 +2356,7 @@ UpdatePotionUI();
             // 4. Execute the Attack (Removes tiles & Deals Damage)
             pendingWord = currentWord;
             pendingDamage = CalculateDamage(currentWord);
+            isManoboMightActive = false; // The boost is spent on this attack
             StartCoroutine(PlayerAttackSequence(currentWord, pendingDamage));
         }
     }

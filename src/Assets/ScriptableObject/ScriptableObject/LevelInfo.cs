@@ -28,13 +28,3 @@ public class LevelInfo
     public string[] manoboWords = new string[0];
     public string[] hintWords = new string[0];
 }
-
-[System.Serializable]
-public class QuestionData
-{
-    [TextArea]
-    public string question;
-    [TextArea]
-    public string explanation;
-    public string answer;
-}
