@@ -73,10 +73,21 @@ public static class ChapterScene
         tileScript.outline.enabled = false;
         tileScript.letterText = Text("Letter", tile.transform);
         GameObject miniature = Make("Miniature", prefabs.transform);
+        GameObject Effect(string name, string look)
+        {
+            GameObject effect = Make(name, prefabs.transform, typeof(SpriteRenderer));
+            effect.GetComponent<SpriteRenderer>().sprite = Blank(look);
+            return effect;
+        }
 
         var manager = Make("GameManager", null).AddComponent<GameManager>();
         manager.tilePrefab = tile;
         manager.projectilePrefab = miniature;
+        manager.vfxHealPrefab = Effect("HealVFX", "healing light");
+        manager.vfxStrengthPrefab = Effect("StrengthVFX", "red aura");
+        manager.vfxFreezePrefab = Effect("FreezeVFX", "ice shards");
+        manager.vfxPoisonPrefab = Effect("PoisonVFX", "green bubbles");
+        manager.vfxDebuffPrefab = Effect("DebuffVFX", "golden sparks");
 
         // The world: player, camera, and each level's enemy, markers and camera bounds
         GameObject player = Make("Player", null, typeof(Animator), typeof(SpriteRenderer), typeof(Rigidbody2D));
@@ -144,6 +155,9 @@ public static class ChapterScene
         // Audio: silent clips that last as long as the sounds would
         Transform audio = Make("Audio", null).transform;
         manager.musicSource = Source("Music", audio);
+        manager.musicSource.clip = Clip("battleMusic", 120f);
+        manager.musicSource.loop = true;
+        manager.musicSource.Play(); // Play On Awake
         manager.sfxSource = Source("SFX", audio);
         manager.wordAudioSource = Source("WordSound", audio);
         manager.hintAudioSource = Source("HintSound", audio);

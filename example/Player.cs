@@ -134,8 +134,8 @@ public class Player
         if (button) screen.AppendLine($"[{go.name}]{(button.interactable ? "" : " (can't click)")}");
         var slider = go.GetComponent<Slider>();
         if (slider) screen.AppendLine($"{go.name} = {slider.value.ToString("0.##", CultureInfo.InvariantCulture)}");
-        var image = go.GetComponent<Image>();
-        if (image && image.sprite) screen.AppendLine($"{go.name}: <{image.sprite.name}>");
+        Sprite picture = go.GetComponent<Image>()?.sprite ?? go.GetComponent<SpriteRenderer>()?.sprite;
+        if (picture) screen.AppendLine($"{go.name}: <{picture.name}>");
         var source = go.GetComponent<AudioSource>();
         if (source && source.isPlaying) screen.AppendLine($"{go.name} plays {source.clip.name}");
 

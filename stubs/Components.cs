@@ -45,8 +45,10 @@ namespace UnityEngine
             endsAt = Time.now + left;
         }
 
-        // A one-shot mixes in without touching clip or isPlaying
-        public void PlayOneShot(AudioClip clip) { }
+        // What the stand-in keeps of one-shots: the last clip, which mixes in without touching clip or isPlaying
+        public AudioClip lastOneShot { get; private set; }
+
+        public void PlayOneShot(AudioClip clip) => lastOneShot = clip;
     }
 
     public class Animator : Behaviour
