@@ -100,7 +100,7 @@ public class BattleTests : GameTest
 
         WaitFor(() => PlayerHP < 100);
         Assert.InRange(PlayerHP, 85, 95);
-        WaitFor(() => !Manager.levels[1].enemyAnimator.GetBool("IsWalking") && Shown("TimerText").StartsWith("6"));
+        WaitForTurn();
 
         Do("type cat");
         Assert.Equal("Already Used!", Shown("AttackText"));
@@ -128,7 +128,7 @@ public class BattleTests : GameTest
         Do("enter");
         WaitFor(() => EnemyHP < 100);
         Assert.Equal(68, EnemyHP);
-        WaitFor(() => Shown("TimerText").StartsWith("6"));
+        WaitForTurn();
         Do("type cats");
         Assert.Equal("ATTACK! (30 DMG)", Shown("AttackText"));
 

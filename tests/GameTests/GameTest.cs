@@ -81,5 +81,20 @@ public abstract class GameTest : IDisposable
         Assert.True(done(), "waited " + seconds + " s; screen:\n" + screen);
     }
 
+    // The player's turn has come again once the timer runs, and an enemy's poison has had its second
+    protected void WaitForTurn()
+    {
+        string before;
+        int seconds = 0;
+        do
+        {
+            before = Shown("TimerText");
+            Do("wait 1");
+            Assert.True(++seconds < 30, "the timer never ran again; screen:\n" + screen);
+        }
+        while (Shown("TimerText") == before);
+        Do("wait 1");
+    }
+
     protected string SavedProgress => File.ReadAllText(Path.Combine(dataPath, "progress.json"));
 }
