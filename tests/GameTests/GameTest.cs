@@ -28,7 +28,7 @@ public abstract class GameTest : IDisposable
     {
         Console.SetError(standardError);
         Engine.Reset();
-        Directory.Delete(dataPath, true);
+        if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
     }
 
     protected static GameManager Manager => UnityEngine.Object.FindFirstObjectByType<GameManager>();

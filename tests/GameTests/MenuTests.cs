@@ -102,4 +102,82 @@ public class MenuTests : GameTest
         WaitFor(() => PlayerHP < hp);
         Assert.Equal(hp - 1, PlayerHP); // only the enemy's hit
     }
+
+    [Fact]
+    public void PauseAndHelpStopTimeAndSoundOptionsSetVolumesAndQuitAsksFirst()
+    {
+        Start("Chapter1_Level2");
+        Do("space");
+        Assert.Contains("[Resume]", screen);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.DoesNotContain("Music plays", screen);
+        string timer = Shown("TimerText");
+        Do("type cat");
+        Do("wait 3");
+        Assert.Equal(timer, Shown("TimerText"));
+        Assert.Null(Shown("SpellSlot"));
+
+        Do("click Options");
+        Do("set MusicVolume 0.3");
+        Do("set SFXVolume 0.6");
+        Assert.Equal(0.3f, Manager.musicSource.volume);
+        Assert.Equal(0.6f, Manager.sfxSource.volume);
+        Do("click OptionsBack");
+        Do("click Resume");
+        Assert.Null(Shown("[Resume]"));
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Contains("Music plays battleMusic", screen);
+
+        Do("tab");
+        Assert.NotNull(Shown("HelpText"));
+        Assert.Equal(0f, Time.timeScale);
+        Assert.DoesNotContain("Music plays", screen);
+        Do("click CloseHelp");
+        Assert.Null(Shown("HelpText"));
+        Assert.Contains("Music plays battleMusic", screen);
+        Assert.NotEqual(timer, Shown("TimerText"));
+
+        Do("space");
+        Do("click Quit");
+        Assert.Equal("Quit the game?", Shown("QuitText"));
+        Do("click QuitNo");
+        Assert.Null(Shown("QuitText"));
+        Assert.Contains("[Resume]", screen);
+        Do("click Quit");
+        Do("click QuitYes");
+        Assert.True(player.Over);
+        Assert.Contains("(quit)", screen);
+    }
+
+    [Fact]
+    public void TheLeaderboardKeepsTheFiveBestScoresBestFirst()
+    {
+        Start("Chapter1_Level2");
+        foreach (int score in new[] { 300, 100, 600, 200, 500, 400 }) LeaderboardManager.Instance.AddScore("P" + score, score, score / 10 + "s");
+        Manager.SubmitScore(700);
+        LeaderboardManager.Instance.OpenLeaderboard();
+
+        Do("wait 1");
+        Assert.StartsWith("Player  700  ", Shown("Records"));
+        string[] lines = LeaderboardManager.Instance.recordsText.text.TrimEnd('\n').Split('\n');
+        Assert.Equal(new[] { "Player", "P600", "P500", "P400", "P300" }, lines.Select(l => l.Split("  ")[0]));
+        Assert.Equal("P600  600  60s", lines[1]);
+        var saved = JsonUtility.FromJson<PlayerData>(File.ReadAllText(Path.Combine(dataPath, "leaderboard.json")));
+        Assert.Equal(new[] { 700, 600, 500, 400, 300 }, saved.records.Select(r => r.score));
+    }
+
+    [Fact]
+    public void TheDebugMenuJumpsToALevelAndWarnsOfOneTheSceneLacks()
+    {
+        Start("Chapter1_Level2");
+        Do("click Go to Level 3");
+        Assert.Equal("Busaw", Shown("EnemyName"));
+        Assert.Equal(60f, Manager.playerTransform.position.x);
+        Assert.Equal(60f, Manager.virtualCamera.transform.position.x);
+
+        Manager.levels.RemoveAt(2);
+        Do("click Go to Level 3");
+        Assert.Contains("Level 2 does not exist yet!", log.ToString());
+        Assert.Equal("Busaw", Shown("EnemyName"));
+    }
 }
