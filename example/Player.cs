@@ -129,7 +129,10 @@ public class Player
         GameObject go = t.gameObject;
         if (!go.activeSelf) return;
         var text = go.GetComponent<TextMeshProUGUI>();
-        if (text && text.text != "" && text.alpha > 0.05f) screen.AppendLine($"{go.name}: {text.text}{ColorName(text.color)}");
+        if (text && text.text.Trim() != "" && text.alpha > 0.05f)
+        {
+            screen.AppendLine($"{go.name}: {text.text.Trim().Replace("\n", "\n    ")}{ColorName(text.color)}");
+        }
         var button = go.GetComponent<Button>();
         if (button) screen.AppendLine($"[{go.name}]{(button.interactable ? "" : " (can't click)")}");
         var slider = go.GetComponent<Slider>();
