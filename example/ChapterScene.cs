@@ -18,13 +18,9 @@ public static class ChapterScene
     };
     static readonly string[] abilities = { "Swift Strike", "Fire Breath", "Kulam Curse" };
 
-    // The hint pairs of each level: a clue and a word of the word list
-    static readonly string[][] hints =
-    {
-        new[] { "pet", "night", "water" }, new[] { "CAT", "MOON", "RIVER" },
-        new[] { "music", "grain", "flame" }, new[] { "DRUM", "RICE", "FIRE" },
-        new[] { "forest", "ocean", "wings" }, new[] { "TREE", "WAVE", "BIRD" }
-    };
+    // The hint pairs of each level: clues, and the words of the word list that they hint at
+    static readonly string[][] clues = { new[] { "pet", "night", "water" }, new[] { "music", "grain", "flame" }, new[] { "forest", "ocean", "wings" } };
+    static readonly string[][] hinted = { new[] { "CAT", "MOON", "RIVER" }, new[] { "DRUM", "RICE", "FIRE" }, new[] { "TREE", "WAVE", "BIRD" } };
 
     // Chapters 4 and 5: question, answer, explanation; three a level, the level's last one asked last
     static readonly string[][] questions =
@@ -130,8 +126,8 @@ public static class ChapterScene
                 abilityType = abilities[i],
                 enemyDescription = $"{enemyName} guards the path of Chapter {chapter}.",
                 dictionaryFile = dictionary,
-                hintWords = hints[i * 2],
-                manoboWords = hints[i * 2 + 1]
+                hintWords = clues[i],
+                manoboWords = hinted[i]
             };
             if (questionAnswer)
             {
