@@ -97,9 +97,6 @@ namespace UnityEngine
             }
             if (pendingScene != null) LoadPendingScene();
             StepRoutines(endOfFrame: true);
-            keys.Clear();
-            typed = "";
-            guiClick = null;
         }
 
         // A fresh world: nothing alive, time at zero, prefs read again from the data folder

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -12,11 +11,12 @@ public class MenuTests : GameTest
     [Fact]
     public void BanwasBlessingHealsOnlyWhenHurtAndEachUseLowersTheSavedCount()
     {
-        Prefs(("Manobo", 1), ("Frostbite", 0));
+        Prefs(("Manobo", 1), ("Frostbite", 1));
         Start("Chapter1_Level2");
-        Assert.Contains("[Manobo] (can't click)", screen);
+        Assert.Contains("[Manobo] (can't click)", screen); // not hurt yet
         Assert.Equal(0.35f, Alpha(Manager.btnManobo));
-        Assert.Equal(0.35f, Alpha(Manager.btnFrostbite));
+        Assert.Equal(0.35f, Alpha(Manager.btnLumad)); // none left
+        Assert.Equal(1f, Alpha(Manager.btnFrostbite));
 
         Do("hover Manobo");
         Assert.StartsWith("Banwa’s Blessing :", Shown("Description"));
@@ -24,7 +24,7 @@ public class MenuTests : GameTest
         Assert.Null(Shown("Description"));
 
         Do("click Scramble");
-        Assert.Contains("[Manobo] (can't click)", screen); // busy while the enemy strikes
+        Assert.Equal(0.35f, Alpha(Manager.btnFrostbite)); // busy while the enemy strikes
         WaitFor(() => PlayerHP < 100 && Alpha(Manager.btnManobo) == 1f);
         Do("click Manobo");
         Assert.Equal("100/100", Shown("PlayerHPText"));
