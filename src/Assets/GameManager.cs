@@ -643,6 +643,10 @@ public class GameManager : MonoBehaviour
         isFrostbiteActive = false;
         isLumadPoisonActive = false;
         isDiwataDebuffActive = false;
+        isPlayerPoisoned = false;
+        isEnemyPoisoned = false;
+        if (activePlayerPoisonVFX != null) Destroy(activePlayerPoisonVFX);
+        if (activePoisonVFX != null) Destroy(activePoisonVFX);
         isLevelOver = false;
         isWinSequenceStarted = false;
         isExplanationAlreadyTyped = false;
@@ -1800,9 +1804,9 @@ UpdatePotionUI();
         // 3. ENEMY RETURNS
         if (currentStage.enemyTransform && currentStage.enemyStartPos)
         {
-            currentStage.enemyAnimator.SetBool("IsWalking", true);
+            if (currentStage.enemyAnimator) currentStage.enemyAnimator.SetBool("IsWalking", true);
             yield return StartCoroutine(MoveToPosition(currentStage.enemyTransform, currentStage.enemyStartPos.position, moveDuration));
-            currentStage.enemyAnimator.SetBool("IsWalking", false);
+            if (currentStage.enemyAnimator) currentStage.enemyAnimator.SetBool("IsWalking", false);
         }
 
         // 4. SHOW SAME QUESTION (Q&A SPECIFIC RESET STEP)
@@ -1994,11 +1998,11 @@ UpdatePotionUI();
         {
             sfxSlider.value = sfxSource.volume;
             sfxSlider.onValueChanged.AddListener(SetSFXVolume);
-
-            if (optionsBackButton) optionsBackButton.onClick.AddListener(CloseOptions);
-            if (quitYesButton) quitYesButton.onClick.AddListener(ConfirmQuitGame);
-            if (quitNoButton) quitNoButton.onClick.AddListener(CloseQuitConfirmation);
         }
+
+        if (optionsBackButton) optionsBackButton.onClick.AddListener(CloseOptions);
+        if (quitYesButton) quitYesButton.onClick.AddListener(ConfirmQuitGame);
+        if (quitNoButton) quitNoButton.onClick.AddListener(CloseQuitConfirmation);
 
         // Potion Buttons
         if (btnManobo) btnManobo.onClick.AddListener(UseManobo);

@@ -185,5 +185,10 @@ public class BattleTests : GameTest
         Assert.Equal(16, Letters("Grid").Count);
         Assert.DoesNotContain(Manager.gridContainer.GetComponentsInChildren<TileController>(), before.Contains);
         WaitFor(() => PlayerHP < 100);
+        WaitForTurn();
+
+        Manager.levels[1].enemyAnimator = null; // a stage whose enemy has no animator
+        Do("click Scramble");
+        WaitForTurn();
     }
 }

@@ -81,6 +81,34 @@ public class MenuTests : GameTest
     }
 
     [Fact]
+    public void PoisonEndsWithTheLevelOnARetryOrTheNextLevel()
+    {
+        Start("Chapter1_Level3");
+        UseWords(3, "CAT ACT CATS ACTS");
+        GetInfected();
+        Manager.levels[2].enemyMinDamage = Manager.levels[2].enemyMaxDamage = 200;
+        Do("click Scramble");
+        WaitFor(() => Shown("DefeatText") != null);
+        Do("enter");
+        Assert.Null(Shown("PoisonVFX(Clone)"));
+        Do("type cat");
+        Do("enter");
+        WaitFor(() => EnemyHP < 100);
+        Assert.Equal(100, PlayerHP);
+
+        Prefs(("Lumad", 1));
+        Start("Chapter1_Level2");
+        UseWords(2, "QUIZ QUIZZY");
+        Do("click Lumad");
+        Do("type quiz");
+        Do("enter");
+        WaitFor(() => Shown("EnemyName") == "Busaw");
+        Do("click Scramble");
+        WaitForTurn();
+        Assert.Equal(100, EnemyHP);
+    }
+
+    [Fact]
     public void DiwatasBindCuresAnInfectionAndOtherwiseHasNothingToCure()
     {
         Prefs(("Diwata", 2));
