@@ -574,7 +574,7 @@ public class GameManager : MonoBehaviour
 
 
 
-        if (timerSlider) timerSlider.value = (float)currentTimer / levelDuration;
+        if (timerSlider) timerSlider.value = currentTimer / levelDuration;
         if (timerText)
         {
             timerText.text = Mathf.CeilToInt(currentTimer).ToString();
