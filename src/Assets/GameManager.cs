@@ -521,8 +521,7 @@ public class GameManager : MonoBehaviour
             }
             else if (!string.IsNullOrEmpty(Input.inputString))
             {
-                string input = Input.inputString;
-                foreach (char c in input)
+                foreach (char c in Input.inputString)
                 {
                     if (char.IsLetter(c))
                     {
@@ -1428,9 +1427,7 @@ IEnumerator ShowQAPanelAfterDelay(float delay)
     for (int i = 0; i < charsToSpawn.Count; i++)
     {
         int r = Random.Range(i, charsToSpawn.Count);
-        var temp = charsToSpawn[i];
-        charsToSpawn[i] = charsToSpawn[r];
-        charsToSpawn[r] = temp;
+        (charsToSpawn[i], charsToSpawn[r]) = (charsToSpawn[r], charsToSpawn[i]);
     }
 
     // INSTANTIATE
